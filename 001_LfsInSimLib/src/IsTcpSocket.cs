@@ -1011,7 +1011,7 @@ namespace LfsInSimLib
 		{
 			// A TINY with subtype NONE is the server's keep-alive. It is sent back unchanged to
 			// answer it. Because it goes through Send, IS_TINYSent also fires for each reply.
-			if (isTiny.SubT == TinyTypeEnum.TINY_NONE)
+			if (isTiny.SubT == IS_TINYTypeEnum.TINY_NONE)
 			{
 				Send(RawSerialize.Serialize(isTiny));
 			}

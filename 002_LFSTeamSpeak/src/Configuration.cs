@@ -1,5 +1,5 @@
 using System;
-using LfsInSimLib;
+using IS_Enums = LfsInSimLib.IS_Enums;
 using System.Xml.Serialization;
 using System.IO;
 

@@ -1,4 +1,4 @@
-using LfsInSimLib;
+using IS_Enums = LfsInSimLib.IS_Enums;
 
 namespace LFS_TeamSpeak
 {

@@ -1,4 +1,4 @@
-using TSWrapper.TSRemote;
+using static TSWrapper.TSRemote;
 using System.Collections;
 
 namespace LFS_TeamSpeak {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using TSWrapper.TSRemote;
+using static TSWrapper.TSRemote;
 using System.Collections;
 
 namespace LFS_TeamSpeak {
