@@ -400,7 +400,14 @@ namespace LfsInSimLib
 
 		private void OnSend(IAsyncResult ar)
 		{
-			clientSocket.EndSend(ar);
+			try
+			{
+				clientSocket.EndSend(ar);
+			}
+			catch(SocketException)  // the server has gone: the socket is no longer Connected
+			{
+				return;
+			}
 			//
 			if (MessageSent != null)
 			{

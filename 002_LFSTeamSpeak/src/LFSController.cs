@@ -108,9 +108,8 @@ namespace LFS_TeamSpeak {
           wnd.ISConnected (false);
         }
       }
-      // This is also reached when the socket is already connected, so the window shows "not
-      // connected" on every tick after a successful link.
-      wnd.ISConnected (false);
+      // Reached when the socket is already connected, or after a failed connect.
+      wnd.ISConnected (isTcpSocket.Connected);
     }
 
     /// <summary>
