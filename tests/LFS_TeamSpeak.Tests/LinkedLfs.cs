@@ -3,6 +3,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 
+// Mono's Windows Forms can't make windows on two threads at once.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace LFS_TeamSpeak.Tests
 {
     /// <summary>
