@@ -48,8 +48,7 @@ namespace LFS_TeamSpeak.Tests
                     Thread.Sleep(100);
                     lfs.Lfsc.TimerCallbackConnect(null);
                 }
-                lfs.Lfs = lfs.Listener.AcceptSocket();
-                lfs.Lfs.ReceiveTimeout = 5000;
+                lfs.Accept();
                 Assert.Equal(44, lfs.Read(44)[0]);
                 Assert.Equal("InSim: Connected", lfs.Wnd.lblISStatus.Text);
             }

@@ -29,6 +29,14 @@ namespace LFS_TeamSpeak.Tests
             Wnd = new MainWnd();
             Lfsc = new LFSController(ref Wnd, Cfg);
             Lfsc.TimerCallbackConnect(null);
+            Accept();
+        }
+
+        /// <summary>
+        /// Takes the program's next link as the one to read from
+        /// </summary>
+        public void Accept()
+        {
             Lfs = Listener.AcceptSocket();
             Lfs.ReceiveTimeout = 5000;
         }
