@@ -356,8 +356,9 @@ namespace LfsInSimLib
 				}
 				else
 				{
-					// The shutdown for this path happens in OnDisconnect, once the disconnect
-					// completes.
+					// As above, the shutdown comes before the disconnect, which then completes
+					// in OnDisconnect.
+					clientSocket.Shutdown(SocketShutdown.Both); // for graceful shutdown
 					clientSocket.BeginDisconnect(false, new AsyncCallback(OnDisconnect), null);
 				}
 			}
@@ -510,7 +511,6 @@ namespace LfsInSimLib
 
 		private void OnDisconnect(IAsyncResult ar)
 		{
-			clientSocket.Shutdown(SocketShutdown.Both); // for graceful shutdown
 			clientSocket.EndDisconnect(ar);
 		}
 		#endregion
