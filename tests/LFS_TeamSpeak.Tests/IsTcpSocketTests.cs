@@ -21,6 +21,9 @@ namespace LFS_TeamSpeak.Tests
                 socket.Disconnect(true);
                 // LFS reads the end of the link
                 Assert.Equal(0, lfs.Receive(new byte[4]));
+                // the disconnect ends on a callback thread, a moment later
+                for (int i = 0; i < 100 && socket.Connected; i++)
+                    System.Threading.Thread.Sleep(50);
                 Assert.False(socket.Connected);
             }
             finally
