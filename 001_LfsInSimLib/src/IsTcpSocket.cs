@@ -14,14 +14,13 @@ namespace LfsInSimLib
 	public class IsTcpSocket
 	{
 		/// <summary>
-		/// This is valid only after Connect has created the socket. Until then clientSocket is
-		/// null.
+		/// False until Connect has created the socket.
 		/// </summary>
 		public bool Connected
 		{
 			get 
 			{
-				return clientSocket.Connected;
+				return clientSocket != null && clientSocket.Connected;
 			}
 		}
 		//
@@ -305,16 +304,33 @@ namespace LfsInSimLib
 				SocketType.Stream, 
 				ProtocolType.Tcp);
 
-			// Only the first address DNS returns is used. No other address is tried if connecting
-			// to it fails.
-			IPAddress ip = Dns.GetHostAddresses(ipAddressOrHostName)[0];
+			// The socket is IPv4, so the first IPv4 address DNS returns is used, else the first
+			// address. No other address is tried if connecting to it fails.
+			IPAddress[] addresses = Dns.GetHostAddresses(ipAddressOrHostName);
+			IPAddress ip = addresses[0];
+			foreach (IPAddress address in addresses)
+			{
+				if (address.AddressFamily == AddressFamily.InterNetwork)
+				{
+					ip = address;
+					break;
+				}
+			}
 			IPEndPoint isTcpContEndPoint = new IPEndPoint(ip, port);
 
 			if (!asynchronous)
 			{
-				// A synchronous connect blocks until it completes and throws on failure. The
-				// receive loop starts only after it succeeds.
-				clientSocket.Connect(isTcpContEndPoint);
+				// A synchronous connect blocks until it completes and throws on failure, after
+				// closing the socket. The receive loop starts only after it succeeds.
+				try
+				{
+					clientSocket.Connect(isTcpContEndPoint);
+				}
+				catch(SocketException)
+				{
+					clientSocket.Close();
+					throw;
+				}
 				//
 				StateObject state = new StateObject();
 				// The state object carries the header buffer, and later the body buffer, across
@@ -390,9 +406,16 @@ namespace LfsInSimLib
 		#region Async Callback
 		private void OnConnect(IAsyncResult ar)
 		{
-			// EndConnect rethrows any connect failure here on the callback thread. When it does,
-			// no receive is started.
-			clientSocket.EndConnect(ar);
+			// EndConnect reports a connect failure here on the callback thread. Then no receive is
+			// started and Connected stays false.
+			try
+			{
+				clientSocket.EndConnect(ar);
+			}
+			catch(SocketException)  // the server can't be reached
+			{
+				return;
+			}
 			//
 			StateObject state = new StateObject();
 			clientSocket.BeginReceive(state.initBuf, 0, state.initBuf.Length, 
@@ -440,6 +463,15 @@ namespace LfsInSimLib
 			//
 			if (read > 0)
 			{
+				// TCP may hand the header over in pieces: the rest of it is read first.
+				state.read += read;
+				if (state.read < state.initBuf.Length)
+				{
+					clientSocket.BeginReceive(state.initBuf, state.read, state.initBuf.Length - state.read, 
+						SocketFlags.None, new AsyncCallback(OnReceiveInit), state);
+					return;
+				}
+
 				// The first header byte is the whole packet's length in bytes, header included.
 				// Being a single byte, it caps a packet at 255 bytes.
 				int messageSize = state.initBuf[0];
@@ -457,7 +489,7 @@ namespace LfsInSimLib
 				// earlier messageBuf is therefore not overwritten by the next packet.
 				state.messageBuf = new byte[messageSize];
 				// but wait, have we already read all the data of message?
-				if (messageSize > read)
+				if (messageSize > state.read)
 				{
 					System.Array.Copy(state.initBuf, state.messageBuf, state.initBuf.Length);
 					//
@@ -477,6 +509,7 @@ namespace LfsInSimLib
 						// synchronously.
 						MessageReceived(state.initBuf);
 					}
+					state.read = 0;
 
 					// The loop re-arms with the same state object. There is only one receive
 					// outstanding at a time, so bytes from consecutive packets stay in order.
@@ -494,14 +527,34 @@ namespace LfsInSimLib
 		{
 			StateObject state = (StateObject)ar.AsyncState;
 			//
-			// no error handling, cause OnReceiveInit checks it already
-			int read = clientSocket.EndReceive(ar);
-			// The body is dispatched only when the read returned data. Either way the loop goes
-			// back to reading the next header.
-			if (read > 0 && MessageReceived != null)
+			int read;
+			try
+			{
+				read = clientSocket.EndReceive(ar);
+			}
+			catch(SocketException)  // as in OnReceiveInit, a forcibly closed connection
+			{
+				read = 0;
+			}
+			// A read of 0 means the connection has closed, and the loop ends.
+			if (read == 0)
+			{
+				return;
+			}
+			// TCP may hand the body over in pieces: it is read on until the packet is whole.
+			state.read += read;
+			if (state.read < state.messageBuf.Length)
+			{
+				clientSocket.BeginReceive(state.messageBuf, state.read, state.messageBuf.Length - state.read, 
+					SocketFlags.None, new AsyncCallback(OnReceive), state);
+				return;
+			}
+			// The whole packet is dispatched, and the loop goes back to reading the next header.
+			if (MessageReceived != null)
 			{
 				MessageReceived(state.messageBuf);
 			}
+			state.read = 0;
 
 			// Control returns to header mode, so the next packet's length is again taken from its
 			// first byte.
@@ -756,11 +809,9 @@ namespace LfsInSimLib
 						IS_BTTReceived((IS_BTT)RawSerialize.Deserialize(msg, typeof(IS_BTT)));
 					break;
 
-				// This runs on the socket callback thread. An exception thrown here escapes the
-				// receive callback, and the next header read is never started.
+				// A packet of a type not listed above is skipped, and the receive loop reads on.
 				default: 					
-					// you should never see this exception!
-					throw new ApplicationException("unknown message received");
+					break;
 			}
 		}
 

@@ -7,5 +7,9 @@ namespace LfsInSimLib
 	{
 		public byte[] initBuf = new byte[4];
 		public byte[] messageBuf;
+		/// <summary>
+		/// Bytes of the packet read so far, as TCP may hand it over in pieces
+		/// </summary>
+		public int read;
 	}
 }

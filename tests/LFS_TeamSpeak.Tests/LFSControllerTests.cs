@@ -75,6 +75,19 @@ namespace LFS_TeamSpeak.Tests
                 Array.Copy(tiny, 0, verAndTiny, 20, 4);
                 lfs.Lfs.Send(verAndTiny);
                 Assert.Equal(tiny, lfs.Read(4));
+
+                // a header and a body that come in pieces, and a packet of a type the library
+                // doesn't know
+                lfs.Lfs.Send(new byte[] { 4, 3 });
+                Thread.Sleep(100);
+                lfs.Lfs.Send(new byte[] { 0, 0 });
+                Assert.Equal(tiny, lfs.Read(4));
+                lfs.Lfs.Send(verAndTiny, 0, 10, System.Net.Sockets.SocketFlags.None);
+                Thread.Sleep(100);
+                lfs.Lfs.Send(verAndTiny, 10, 14, System.Net.Sockets.SocketFlags.None);
+                Assert.Equal(tiny, lfs.Read(4));
+                lfs.Lfs.Send(new byte[] { 8, 44, 0, 0, 0, 0, 0, 0, 4, 3, 0, 0 });
+                Assert.Equal(tiny, lfs.Read(4));
             }
         }
 
