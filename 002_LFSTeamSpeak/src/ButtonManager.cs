@@ -51,9 +51,10 @@ namespace LFS_TeamSpeak {
     /// </summary>
     /// <param name="key">ID of the button (Key of ButtonMap)</param>
     private void DeleteButton (int key) {
-      // The entry is removed only if the delete packet was sent; after a failed send it stays
-      // mapped and is retried on the next departure list, which never lists that ID again.
-      if (ButtonMap.ContainsKey (key) && lfsc.ClearButton (ButtonMap[key].clickID)) {
+      // The entry is removed even if the delete packet could not be sent, since no later
+      // departure list names that ID again, and the ID may come back as a new speaker.
+      if (ButtonMap.ContainsKey (key)) {
+        lfsc.ClearButton (ButtonMap[key].clickID);
         ButtonMap.Remove (key);
       }
     }
@@ -184,12 +185,12 @@ namespace LFS_TeamSpeak {
         // The next free ID is looked up again for each player because AddButton has just used one.
         if ( (id_next = FindNextButtonID ()) == -1) { break; }
         if (sl.idSpeakersNew.Contains (player.PlayerID)) {
-          // Positions and IDs are cast to byte, so values above 255 wrap. X and Y step by the
-          // offsets but are not checked against the limits again inside this loop.
+          // Positions and IDs are cast to byte; the limits keep X and Y within them. The next
+          // position is looked up again, so that a later button stays within the limits too.
           AddButton (player.PlayerID, new LFSButton ((byte) id_next, (byte)X, (byte)Y, cfg.ButtonPositions.Width, cfg.ButtonPositions.Height,
                                                      cfg.SpeakerButtonStyle.Style, player.NickName));
-          X += cfg.ButtonPositions.xOffset;
-          Y += cfg.ButtonPositions.yOffset;
+          FindNextButtonPos (out X, out Y);
+          if (X == -1 || Y == -1) { break; }
         }
       }
     } // end Display

@@ -127,8 +127,15 @@ namespace LFS_TeamSpeak
         {
             System.Xml.Serialization.XmlSerializer s = new System.Xml.Serialization.XmlSerializer(typeof(Configuration));
             TextReader r = File.OpenText(file);
-            Configuration c = (Configuration)s.Deserialize(r);
-            r.Close();
+            Configuration c;
+            try
+            {
+                c = (Configuration)s.Deserialize(r);
+            }
+            finally
+            {
+                r.Close();
+            }
             return c;
         }
     }

@@ -52,8 +52,9 @@ namespace LFS_TeamSpeak {
     /// <returns>true on success, false otherwise</returns>
     bool Send (System.Object obj) {
       try {
-        // With no socket nothing is sent, yet true is returned, so callers treat it as success.
-        if (isTcpSocket != null) { isTcpSocket.Send (obj); }
+        // Before the first connect there is no socket, and nothing is sent.
+        if (isTcpSocket == null) { return false; }
+        isTcpSocket.Send (obj);
       } catch (SocketException) {
         // Only a SocketException counts as a disconnect; other exceptions pass to the caller,
         // which may be a timer thread.
@@ -86,8 +87,8 @@ namespace LFS_TeamSpeak {
       isTCP.Interval = 0;
       isTCP.Admin = cfg.InSimHost.AdminPassword;        // admin password (if server has one)
       isTCP.IName = "LFS TeamSpeak";      // default nickname
-      // The result of Send is ignored, so Connect returns true even if the init packet fails.
-      Send (isTCP);
+      // If the init packet fails, Send has shown the link as down, and so does the result.
+      if (!Send (isTCP)) { return false; }
 
       return true;
     }

@@ -12,12 +12,15 @@ namespace LFS_TeamSpeak {
     /// </summary>
     [STAThread]
     static void Main () {
-      // Write a default configuration file, then read it back
+      // Write a default configuration file where there is none yet, then read it back
       Configuration cfg = new Configuration ();
-      // Writing the defaults first means config.xml always exists before it is read. Any edits a
-      // user made to the file are overwritten at each start.
-      Configuration.Serialize ("config.xml", cfg);
-      cfg = Configuration.Deserialize ("config.xml");    // Read the configuration
+      // config.xml thus always exists before it is read, and the edits a user made to it are kept.
+      if (!System.IO.File.Exists ("config.xml")) { Configuration.Serialize ("config.xml", cfg); }
+      try {
+        cfg = Configuration.Deserialize ("config.xml");    // Read the configuration
+      } catch (InvalidOperationException) {
+        // A malformed config.xml is left as it is, and the defaults are used
+      }
 
       // Initialize user interface, LFS and TeamSpeak connections
       Application.EnableVisualStyles ();

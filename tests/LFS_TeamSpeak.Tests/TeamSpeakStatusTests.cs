@@ -138,12 +138,16 @@ namespace LFS_TeamSpeak.Tests
         public void NoButtonWhereThePositionsLeaveNoRoom()
         {
             Configuration cfg = Buttons();
-            cfg.ButtonPositions.yLimit = 150;
+            cfg.ButtonPositions.yLimit = 145;
             using (TeamSpeakSide ts = new TeamSpeakSide(cfg))
             {
                 ts.Poll(Version, Me, Alice, Bob, Carol, "speaking 8");
                 ts.AssertButton(0, 150, "Bob");
-                ts.Poll(Version, Me, Alice, Bob, Carol, "speaking 8 10");
+                // two new speakers in one poll, with room for one
+                ts.Poll(Version, Me, Alice, Bob, Carol, "speaking 8 7 10");
+                ts.AssertButton(1, 145, "Alice");
+                ts.Lfs.AssertNothingMore();
+                ts.Poll(Version, Me, Alice, Bob, Carol, "player 11 1 Erin", "speaking 8 7 10 11");
                 ts.Lfs.AssertNothingMore();
             }
         }
