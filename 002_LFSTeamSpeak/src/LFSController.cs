@@ -88,9 +88,7 @@ namespace LFS_TeamSpeak {
       isTCP.Admin = cfg.InSimHost.AdminPassword;        // admin password (if server has one)
       isTCP.IName = "LFS TeamSpeak";      // default nickname
       // If the init packet fails, Send has shown the link as down, and so does the result.
-      if (!Send (isTCP)) { return false; }
-
-      return true;
+      return Send (isTCP);
     }
 
     /// <summary>
