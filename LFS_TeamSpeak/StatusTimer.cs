@@ -78,9 +78,9 @@ namespace LFS_TeamSpeak {
     /// Cease execution of the timer TW
     /// </summary>
     public void Pause () {
-      // Timeout.Infinite (-1) for both due time and period stops further callbacks but keeps the
+      // Timeout.Infinite for both due time and period stops further callbacks but keeps the
       // timer so Restart can resume it.
-      stateTimer.Change (-1, -1);
+      stateTimer.Change (Timeout.Infinite, Timeout.Infinite);
     }
     /// <summary>
     /// Cease execution of the timer TW (overload: bool)
