@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using TSWrapper;
 
 namespace LFS_TeamSpeak
@@ -19,8 +18,8 @@ namespace LFS_TeamSpeak
 		{
 			// Joined names come from the current snapshot, left names from PlayersOld, since
 			// departed users are no longer in the current channel list.
-			if (pl.idPlayersNew.Count > 0) lfsc.SendMessage(cfg.GeneralOptions.AnnouncePrefix + "Player(s) joined: " + String.Join(", ", PlayerListTools.GetPlayerNamesByIDs(players, pl.idPlayersNew).ToArray()));
-			if (pl.idPlayersGone.Count > 0) lfsc.SendMessage(cfg.GeneralOptions.AnnouncePrefix + "Player(s) left: " + String.Join(", ", PlayerListTools.GetPlayerNamesByIDs(pl.PlayersOld, pl.idPlayersGone).ToArray()));
+			if (pl.idPlayersNew.Count > 0) lfsc.SendMessage(cfg.GeneralOptions.AnnouncePrefix + "Player(s) joined: " + String.Join(", ", PlayerListTools.GetPlayerNamesByIDs(players, pl.idPlayersNew)));
+			if (pl.idPlayersGone.Count > 0) lfsc.SendMessage(cfg.GeneralOptions.AnnouncePrefix + "Player(s) left: " + String.Join(", ", PlayerListTools.GetPlayerNamesByIDs(pl.PlayersOld, pl.idPlayersGone)));
 		}
 	}
 }
