@@ -70,7 +70,7 @@ namespace LFS_TeamSpeak {
     /// <returns>A result with the connection status</returns>
     public bool Connect () {
       // The old connection is closed before it is replaced, so two sockets are never open at once.
-      if (!(isTcpSocket == null) && isTcpSocket.Connected) { isTcpSocket.Disconnect (); }
+      if (isTcpSocket != null && isTcpSocket.Connected) { isTcpSocket.Disconnect (); }
 
       isTcpSocket = new IsTcpSocket ();
       isTcpSocket.Connect (cfg.InSimHost.getHostString());
@@ -78,17 +78,17 @@ namespace LFS_TeamSpeak {
       if (isTcpSocket == null || !isTcpSocket.Connected) { return false;  }
 
       // Send SI
-      IS_ISI isTCP = new IS_ISI();
+      IS_ISI isISI = new IS_ISI();
       // A non-zero ReqI asks LFS to reply with its version packet.
-      isTCP.ReqI = 1;
-      isTCP.Flags = IS_ISIFlagsEnum.IS_ISF_LOCAL;     // local InSim program
-      isTCP.UDPPort = 30999;    // Not used but keep it at 30999 (13575 would be the "L.F.S" port)
-      isTCP.Prefix = 0;
-      isTCP.Interval = 0;
-      isTCP.Admin = cfg.InSimHost.AdminPassword;        // admin password (if server has one)
-      isTCP.IName = "LFS TeamSpeak";      // default nickname
+      isISI.ReqI = 1;
+      isISI.Flags = IS_ISIFlagsEnum.IS_ISF_LOCAL;     // local InSim program
+      isISI.UDPPort = 30999;    // Not used but keep it at 30999 (13575 would be the "L.F.S" port)
+      isISI.Prefix = 0;
+      isISI.Interval = 0;
+      isISI.Admin = cfg.InSimHost.AdminPassword;        // admin password (if server has one)
+      isISI.IName = "LFS TeamSpeak";      // default nickname
       // If the init packet fails, Send has shown the link as down, and so does the result.
-      return Send (isTCP);
+      return Send (isISI);
     }
 
     /// <summary>

@@ -45,7 +45,7 @@ namespace LFS_TeamSpeak
         {
             TSver = TSRemote.ClientVersion;
             // A client version with major number zero is treated as "client not running".
-            return !(TSver.Major == 0);
+            return TSver.Major != 0;
         }
 
         public void GetTSInfo(object x)
